@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DataTrek
+{
+    public partial class App : Application
+    {
+    }
+}
