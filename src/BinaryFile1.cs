@@ -1,6 +1,6 @@
 using System;
 
-namespace DataTrek {
+namespace DataTrek.Code.Challenges.Generators {
     public class BinaryFile1:Generator {
         public BinaryFile1(string user, string challengeCode) : base(user, challengeCode) { }
         /// <summary>

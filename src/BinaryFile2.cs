@@ -1,6 +1,6 @@
 using System;
 
-namespace DataTrek {
+namespace DataTrek.Code.Challenges.Generators {
     public class BinaryFile2:Generator {
         public BinaryFile2(string user, string challengeCode) : base(user, challengeCode) { }
         /// <summary>

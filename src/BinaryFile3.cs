@@ -1,6 +1,6 @@
 using System;
 
-namespace DataTrek {
+namespace DataTrek.Code.Challenges.Generators {
     /// <summary>
     /// Mission: the player receives a list of integers in one of three layouts and must send back
     /// one integer holding their sum or their integer average.

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace DataTrek
+namespace DataTrek.Code.Challenges.Generators
 {
     /// <summary>
     /// Builds a challenge where the player reads one record and replies with a single bool telling

@@ -336,14 +336,14 @@ namespace DataTrek
             return this;
         }
 
-        public Challenge Say(Character character, string text, bool clear = false)
+        public Challenge Say(Character character, string text, bool skipLine = false)
         {
             steps.Add(new Say
             {
                 challenge = this,
                 character = character,
                 text = text,
-                clear = clear
+                clear = skipLine
             });
             return this;
         }
@@ -352,14 +352,14 @@ namespace DataTrek
         /// The slot is read when the step runs, so text written into it by earlier steps is the
         /// text shown.
         /// </summary>
-        public Challenge Say(Character character, int textStringSlot, bool clear = false)
+        public Challenge Say(Character character, int textStringSlot, bool skipLine = false)
         {
             steps.Add(new Say
             {
                 challenge = this,
                 character = character,
                 textStringSlot = textStringSlot,
-                clear = clear
+                clear = skipLine
             });
             return this;
         }

@@ -74,11 +74,12 @@ namespace DataTrek
             try
             {
                 StreamReader writer = (StreamReader)challenge._GetObject(readerSlot);
-                // ReadLine returns null at end of file. That null is stored in the slot and is not
-                // treated as an error.
+                // ReadLine returns null at end of file, which is this step's error: the file has
+                // fewer lines than the mission reads.
                 string text = writer.ReadLine();
                 
                 challenge._SetString(stringSlot, text);
+                error = text == null;
             }
             catch (System.Exception)
             {

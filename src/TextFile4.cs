@@ -2,7 +2,7 @@ using System;
 
 using System.Text;
 
-namespace DataTrek
+namespace DataTrek.Code.Challenges.Generators
 {
    public class TextFile4 : Generator
    {

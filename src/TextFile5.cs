@@ -3,7 +3,7 @@ using System;
 using System.Text;
 using System.Globalization;
 
-namespace DataTrek
+namespace DataTrek.Code.Challenges.Generators
 {
    public class TextFile5 : Generator
    {
@@ -182,6 +182,7 @@ namespace DataTrek
          }         
          challenge.StreamReaderClose(inputStreamSlot);
          int errorLine = 0;
+         int errorMessageSlot = challenge._ReserveString();
          
          challenge.Require(delegate(Challenge c)
          {
@@ -240,8 +241,10 @@ namespace DataTrek
                   }
                }
             }         
+            // The message is built here, once errorLine holds the line that broke the rules.
+            c._SetString(errorMessageSlot, "Dicen que en la línea " + (errorLine + 1) + " no hemos aplicado correctamente las reglas que nos han dado o hemos codificado mal el texto.");
             return ok;
-         }, "Dicen que en la línea " + (errorLine + 1) + " no hemos aplicado correctamente las reglas que nos han dado o hemos codificado mal el texto.");
+         }, errorMessageSlot);
          challenge.Clear(Character.left);
          challenge.Clear(Character.right);
          challenge.Wait(2);

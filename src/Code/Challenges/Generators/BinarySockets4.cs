@@ -78,7 +78,7 @@ namespace DataTrek.Code.Challenges.Generators
             c.Wait(2);
             c.Say(Character.left, "Sabemos que tienen un póker, así que necesitaremos un repóker (5 cartas iguales) para ganar. El protocolo será:", true);
             c.Say(Character.left, "1) Recibiremos nuestra mano.", false);
-            c.Say(Character.left, "2) Pediremos cambios y volveremos al paso 1) o enviaremos 0 si nos plantamos.", false);
+            c.Say(Character.left, "2) Pediremos cambios y volveremos al paso 1) o enviaremos " + (changesCoding == 0 ? "0" : "-1") + " si nos plantamos.", false);
             c.SocketOpenServer(listenSocketSlot, bindIpSlot, portSlot);
 
             c.IncreaseCompletion(0.5f);

@@ -6,8 +6,6 @@ using System.Text.Json;
 using System.Windows;
 using DataTrek.Code.Challenges;
 using DataTrek.Code.Challenges.Generators;
-using DataTrek.Code.Helpers;
-using DataTrek.Code.MiniGames;
 using Microsoft.Win32;
 using MongoDB.Bson;
 using Npgsql;

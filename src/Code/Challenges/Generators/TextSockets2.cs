@@ -6,8 +6,6 @@ using System.Text.Json;
 using System.Windows;
 using DataTrek.Code.Challenges;
 using DataTrek.Code.Challenges.Generators;
-using DataTrek.Code.Helpers;
-using DataTrek.Code.MiniGames;
 using Microsoft.Win32;
 using MongoDB.Bson;
 using Npgsql;
@@ -178,8 +176,8 @@ namespace DataTrek.Code.Challenges.Generators
                         (c)=> {
                             if (responseVariant == 0) 
                             {
-                                int responded = int.Parse( c._GetString(lineReceiveSlot) );
-                                return responded == (aRequire + 1) * (bRequire + 1);
+                                // A reply that is not a number fails with the message below.
+                                return int.TryParse( c._GetString(lineReceiveSlot), out int responded ) && responded == (aRequire + 1) * (bRequire + 1);
                             }
                             else
                             {
