@@ -27,6 +27,16 @@ namespace DataTrek.Tests
         }
 
         /// <summary>
+        /// TF1's word with the letters added where asked.
+        /// </summary>
+        static string WordWithAddition(Mission m)
+        {
+            string word = m.ReceivedLines()[0];
+            Match add = m.WaitFor("Añadir (\\w+) al (principio|final)");
+            return add.Groups[2].Value == "principio" ? add.Groups[1].Value + word : word + add.Groups[1].Value;
+        }
+
+        /// <summary>
         /// TF5's census with the rules applied, line by line.
         /// </summary>
         static string[] CorrectCensus(Mission m)
@@ -48,12 +58,7 @@ namespace DataTrek.Tests
         [Fact]
         public void TF1_AddsTheWordWhereAsked()
         {
-            using Mission mission = new Mission(new TextFile1(captain, "TF1"), m =>
-            {
-                string word = m.ReceivedLines()[0];
-                Match add = m.WaitFor("Añadir (\\w+) al (principio|final)");
-                return Reply(m, add.Groups[2].Value == "principio" ? add.Groups[1].Value + word : word + add.Groups[1].Value);
-            });
+            using Mission mission = new Mission(new TextFile1(captain, "TF1"), m => Reply(m, WordWithAddition(m)));
             mission.AssertSuccess();
         }
 
@@ -137,9 +142,7 @@ namespace DataTrek.Tests
             using Mission mission = new Mission(new TextFile1(captain, "TF1A"), m =>
             {
                 Assert.Equal(Encoding.UTF32, m.TextEncoding);
-                string word = m.ReceivedLines()[0];
-                Match add = m.WaitFor("Añadir (\\w+) al (principio|final)");
-                return m.WriteLines(Encoding.ASCII, new[] { add.Groups[2].Value == "principio" ? add.Groups[1].Value + word : word + add.Groups[1].Value });
+                return m.WriteLines(Encoding.ASCII, new[] { WordWithAddition(m) });
             });
             mission.AssertFailed("Se han ofendido mucho porque nuestra respuesta es incorrecta o la hemos codificado mal.");
         }
