@@ -30,7 +30,9 @@ namespace DataTrek
             bool authEnabled = Config.GetBool("mongoAuthEnabled");
             string authUser = Config.Get("mongoAuthUser");
             string authPassword = Config.Get("mongoAuthPassword");
-            string authSection = authEnabled ? authUser + ":" + authPassword + "@" : "";
+            // The user and password are escaped, so characters such as '@', ':' or '/' in them
+            // cannot change where the connection string's parts begin and end.
+            string authSection = authEnabled ? System.Uri.EscapeDataString(authUser) + ":" + System.Uri.EscapeDataString(authPassword) + "@" : "";
             string connectionString = "mongodb://" + authSection + host + ":" + port + "/";
 
             try
@@ -41,8 +43,9 @@ namespace DataTrek
 
                 IMongoDatabase mongoDB = client.GetDatabase(database);
                 
-                // Leaves a collection named "test" behind if the drop fails, and fails at once if
-                // "test" already exists.
+                // A collection named "test" left behind by an earlier probe is dropped first, so
+                // the create does not fail because it already exists.
+                mongoDB.DropCollection("test");
                 mongoDB.CreateCollection("test");
                 mongoDB.DropCollection("test");
             }

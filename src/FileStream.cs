@@ -304,9 +304,8 @@ namespace DataTrek
                 // an error. A length of 0 stores an empty string.
                 byte[] bytes = new byte[challenge._GetInt(lengthSlot)];
 
-                // The count returned by Read is ignored, so a short read or end of file leaves
-                // zero bytes in the buffer and does not raise an error.
-                stream.Read(bytes, 0, bytes.Length);
+                // A short read or end of file throws, and is reported as an error.
+                stream.ReadExactly(bytes, 0, bytes.Length);
                 string value = Encoding.ASCII.GetString(bytes);
                 challenge._SetString(stringSlot, value);
             }
@@ -348,9 +347,8 @@ namespace DataTrek
                 // The width must match StreamWriteSingle: 4 bytes.
                 byte[] bytes = new byte[4];
 
-                // At end of file the buffer stays zeroed, so the step yields 0.0 and reports no
-                // error.
-                stream.Read(bytes, 0, bytes.Length);
+                // Fewer than 4 bytes left throws, and is reported as an error.
+                stream.ReadExactly(bytes, 0, bytes.Length);
                 float value = System.BitConverter.ToSingle(bytes, 0);
                 challenge._SetSingle(singleSlot, value);
             }
@@ -391,8 +389,8 @@ namespace DataTrek
                 FileStream stream = (FileStream)challenge._GetObject(streamSlot);
                 byte[] bytes = new byte[4];
 
-                stream.Read(bytes, 0, bytes.Length);
-                // At end of file this gives 0. Only a cast or slot failure raises an error.
+                // Fewer than 4 bytes left throws, and is reported as an error.
+                stream.ReadExactly(bytes, 0, bytes.Length);
                 int value = System.BitConverter.ToInt32(bytes, 0);
                 challenge._SetInt(intSlot, value);
             }
@@ -433,8 +431,9 @@ namespace DataTrek
                 FileStream stream = (FileStream)challenge._GetObject(streamSlot);
                 byte[] bytes = new byte[1];
 
-                stream.Read(bytes, 0, bytes.Length);
-                // Any byte other than zero reads as true. At end of file the value is false.
+                // At end of file this throws, and is reported as an error.
+                stream.ReadExactly(bytes, 0, bytes.Length);
+                // Any byte other than zero reads as true.
                 bool value = System.BitConverter.ToBoolean(bytes, 0);
                 challenge._SetBool(boolSlot, value);
             }

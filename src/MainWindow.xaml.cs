@@ -222,8 +222,9 @@ namespace DataTrek
             WelcomeLabelBattleCode.Content = Config.Get( "battle", "" ).Trim().ToUpper();
 
             // The zoom setting is parsed with the invariant culture, so it must use a dot as the
-            // decimal separator; a missing or malformed value throws here.
-            zoomFactor = float.Parse( Config.Get( "zoom", "" ), CultureInfo.InvariantCulture );
+            // decimal separator; a missing value gives the full 1280x720 size, and a malformed one
+            // throws here.
+            zoomFactor = float.Parse( Config.Get( "zoom", "1.0" ), CultureInfo.InvariantCulture );
             UpdateZoomUI();
 
             WelcomeLabelVersion.Content = "v0.9.5";

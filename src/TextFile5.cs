@@ -218,18 +218,24 @@ namespace DataTrek.Code.Challenges.Generators
                   {
                      float height;
                      // The height must parse with the invariant culture, so "6,45" fails even when
-                     // the separator is not ','.
+                     // the separator is not ','. The rules below follow the census as it was
+                     // sent, not the age and height in the answer.
                      if (!float.TryParse(parts[2], System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out height))
                      {
                         ok = false;
                         errorLine = j;
                      }
-                     else if (age < ageLimit && name != censorString)
+                     else if (ages[j] < ageLimit && name != censorString)
                      {
                         ok = false;
                         errorLine = j;
                      }
-                     else if (age >= ageLimit && height > heightLimit && name != distinction + " " + names[j])
+                     else if (ages[j] >= ageLimit && heights[j] > heightLimit && name != distinction + " " + names[j])
+                     {
+                        ok = false;
+                        errorLine = j;
+                     }
+                     else if (ages[j] >= ageLimit && heights[j] <= heightLimit && name != names[j])
                      {
                         ok = false;
                         errorLine = j;

@@ -81,5 +81,18 @@ namespace DataTrek.Tests
                 mission.AssertError("Para jugar a esta misión debes habilitar el soporte para mongo DB en el fichero 'config.txt'.");
             });
         }
+
+        [Fact]
+        public void AMongoPasswordWithAtSignColonAndSlashReachesTheServer()
+        {
+            WithConfig(shipped => shipped.Replace("mongoAuthEnabled = no", "mongoAuthEnabled = yes").Replace("mongoAuthUser =", "mongoAuthUser = kirk")
+                .Replace("mongoAuthPassword =", "mongoAuthPassword = p@ss:w/rd"), () =>
+            {
+                using Mission mission = new Mission(new DocumentDatabase1("KIRK", "DD1"));
+                mission.AssertError("No se ha podido establecer una conexión con mongoDB.");
+                // The server has no such user: the login is refused, not the connection string.
+                Assert.Contains("Unable to authenticate", mission.challenge.errorMessage);
+            });
+        }
     }
 }

@@ -83,8 +83,10 @@ namespace DataTrek.Tests
             mission.Play(m => PlanJumps(m, planets =>
             {
                 int[] A = With(planets, 1), B = With(planets, 2);
+                // The rows go in from the last jump to the first: the jumps are replayed in id order.
                 return new[] { new[] { 1, B[0], 0 }, new[] { 2, A[0], 1 }, new[] { 3, A[1], 0 }, new[] { 4, B[1], 0 }, new[] { 5, A[0], 1 },
-                    new[] { 6, A[2], 0 }, new[] { 7, B[2], 0 }, new[] { 8, A[0], 1 }, new[] { 9, A[3], 0 }, new[] { 10, B[3], 0 }, new[] { 11, A[0], 1 } };
+                    new[] { 6, A[2], 0 }, new[] { 7, B[2], 0 }, new[] { 8, A[0], 1 }, new[] { 9, A[3], 0 }, new[] { 10, B[3], 0 }, new[] { 11, A[0], 1 } }
+                    .OrderByDescending(jump => jump[0]).ToArray();
             }));
             mission.Finish();
             Assert.Equal(ChallengeResult.success, mission.challenge.result);

@@ -260,15 +260,15 @@ namespace DataTrek.Tests
         [Fact]
         public void TS4_MovesTheDialToTheNearestAnomaly()
         {
-            using Mission mission = new Mission(new TextSockets4(captain, "TS4"), pressButtons: false);
+            // With this code the last anomalies all lie under the dial: that empty batch is not sent.
+            using Mission mission = new Mission(new TextSockets4(captain, "TS4157"), pressButtons: false);
             mission.Play(m =>
             {
                 using NetworkStream stream = Open(m);
                 (StreamReader reader, StreamWriter writer) = Text(m, stream);
                 for (string line = ReadLine(reader); line != "ESTABLE"; line = ReadLine(reader))
                 {
-                    if (line == "")
-                        continue;
+                    Assert.NotEqual("", line);
                     string nearest = line.Split('|').OrderBy(entry => int.Parse(entry.Substring(2))).First();
                     writer.WriteLine(new string(nearest[0], int.Parse(nearest.Substring(2))));
                 }

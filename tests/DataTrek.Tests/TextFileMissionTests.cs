@@ -119,17 +119,39 @@ namespace DataTrek.Tests
             mission.AssertFailed("No puede leerse la repetición " + count + " de la frase");
         }
 
-        [Fact]
-        public void TF5_TheFailureNamesTheLineThatBrokeTheRules()
+        /// <summary>
+        /// Each case breaks lines of a right answer; the failure names the first. The rules follow
+        /// the census as it was sent, whatever ages the answer gives.
+        /// </summary>
+        [Theory]
+        [InlineData("a line that had to change, sent unchanged")]
+        [InlineData("every line claimed as a minor")]
+        [InlineData("an adult whom no rule changes, renamed")]
+        public void TF5_TheFailureNamesTheLineThatBrokeTheRules(string fault)
         {
             int brokenLine = 0;
             using Mission mission = new Mission(new TextFile5(captain, "TF5"), m =>
             {
+                char separator = Separator(m);
+                string censor = m.WaitFor("cambiar su nombre por '(.+?)'").Groups[1].Value;
                 string[] received = m.ReceivedLines();
                 string[] answer = CorrectCensus(m);
-                // A later line that had to change, sent unchanged.
-                brokenLine = Enumerable.Range(1, answer.Length - 1).First(i => answer[i] != received[i]);
-                answer[brokenLine] = received[brokenLine];
+                if (fault == "a line that had to change, sent unchanged")
+                {
+                    brokenLine = Enumerable.Range(1, answer.Length - 1).First(i => answer[i] != received[i]);
+                    answer[brokenLine] = received[brokenLine];
+                }
+                else if (fault == "every line claimed as a minor")
+                {
+                    // Age 0 and the censored name on every line: the first adult breaks the rules.
+                    brokenLine = Enumerable.Range(0, answer.Length).First(i => answer[i].Split(separator)[0] != censor);
+                    answer = received.Select(line => censor + separator + "0" + separator + line.Split(separator)[2]).ToArray();
+                }
+                else
+                {
+                    brokenLine = Enumerable.Range(0, answer.Length).First(i => answer[i] == received[i]);
+                    answer[brokenLine] = "X" + answer[brokenLine];
+                }
                 return Reply(m, answer);
             });
             mission.Finish();

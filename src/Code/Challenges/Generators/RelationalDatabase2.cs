@@ -216,7 +216,7 @@ namespace DataTrek.Code.Challenges.Generators
 			challenge.RelationalDatabaseQueryClose(resultsSlot);
 
 			challenge.RelationalDatabaseQueryOpen(connectionSlot, resultsSlot,
-												  "SELECT * FROM saltos;"
+												  "SELECT * FROM saltos ORDER BY id;"
 				);
 
 			challenge.Action((c) =>
@@ -227,7 +227,7 @@ namespace DataTrek.Code.Challenges.Generators
 					while (reader.Read())
 					{
 						// Columns are read by position: 1 is idPlaneta and 2 is accion. Rows come
-						// back in whatever order the query returns, since no ORDER BY is given.
+						// back in jump id order.
 						jumpsList.Add(new JumpData { planet = reader.GetInt32(1), action = reader.GetInt32(2) });
 					}
 					

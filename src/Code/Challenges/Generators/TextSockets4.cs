@@ -222,13 +222,13 @@ namespace DataTrek.Code.Challenges.Generators
                 }
             }, null);
 
-            c.SocketWriterWriteLine(serverWriterSlot, lineSendSlot, "Dicen que no han podido enviar la información sobre las inestabilidades.");
-
-            // If every queued anomaly was dropped, nothing is waiting for a reply, so control goes
-            // back to refill the batch without reading.
+            // If every queued anomaly was dropped, there is nothing to send and nothing to wait
+            // for, so control goes back to refill the batch without sending or reading.
             c.Check(c => batch.Count == 0);
 
             c.GotoIfTrue("sendanomaliesloop");
+
+            c.SocketWriterWriteLine(serverWriterSlot, lineSendSlot, "Dicen que no han podido enviar la información sobre las inestabilidades.");
 
             c.SocketReaderReadLine(serverReaderSlot, lineReceiveSlot, "Dicen que no han podido recibir nuestros movimientos para el estabilizador");
 
