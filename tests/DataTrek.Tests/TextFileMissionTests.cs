@@ -132,8 +132,6 @@ namespace DataTrek.Tests
             int brokenLine = 0;
             using Mission mission = new Mission(new TextFile5(captain, "TF5"), m =>
             {
-                char separator = Separator(m);
-                string censor = m.WaitFor("cambiar su nombre por '(.+?)'").Groups[1].Value;
                 string[] received = m.ReceivedLines();
                 string[] answer = CorrectCensus(m);
                 if (fault == "a line that had to change, sent unchanged")
@@ -143,6 +141,8 @@ namespace DataTrek.Tests
                 }
                 else if (fault == "every line claimed as a minor")
                 {
+                    char separator = Separator(m);
+                    string censor = m.WaitFor("cambiar su nombre por '(.+?)'").Groups[1].Value;
                     // Age 0 and the censored name on every line: the first adult breaks the rules.
                     brokenLine = Enumerable.Range(0, answer.Length).First(i => answer[i].Split(separator)[0] != censor);
                     answer = received.Select(line => censor + separator + "0" + separator + line.Split(separator)[2]).ToArray();
