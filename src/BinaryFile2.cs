@@ -27,7 +27,6 @@ namespace DataTrek.Code.Challenges.Generators {
             int inputNumber1Slot = c._ReserveInt();
             int inputNumber2Slot = c._ReserveInt();
             int inputNumber3Slot = c._ReserveInt();
-            int outputResultSlot = c._ReserveInt();
             int outputPackage = c._ReserveObject();
             int inputPackage = c._ReserveObject();
             // Aquí empieza el trabajo

@@ -41,7 +41,6 @@ namespace DataTrek
         List<ChallengeStep> steps = new List<ChallengeStep>();
         int stepIndex;
         List<System.Action> disposeActions = new List<System.Action>();
-        Randomizer randomLists = null;
         bool condition = false;
 
         Dictionary<string, int> tags = new Dictionary<string, int>();

@@ -855,8 +855,6 @@ namespace DataTrek
             LogPrevious.Visibility = logPage > 0 ? Visibility.Visible : Visibility.Hidden;
             LogNext.Visibility = logPage < pageCount - 1 ? Visibility.Visible : Visibility.Hidden;
 
-            int results = Results.GetEntryCount();
-
             int index = logPage * 3;
             int count = Math.Min( entryCount - index , 3 );
 

@@ -52,15 +52,12 @@ namespace DataTrek.Code.Challenges.Generators
 			string planetName = randomizer.Challenge_RandomName();
 
 			// Resto datos relacionados con el desafío
-			string raceName = randomizer.GetRaceName(3);
-
 			int numCitizens = randomizer.Challenge_RandomIntegerMedium();
 			int billsPerCitizenMin = randomizer.Challenge_RandomIntegerSmall();
 			int billsPerCitizenMax = 2 * billsPerCitizenMin;
 			int billAmountMin = randomizer.Challenge_RandomIntegerSmall();
 			int billAmountMax = 2 * billAmountMin;
 			int fraudCitizen = randomizer.Challenge_RandomInteger(numCitizens);
-			string fraudCitizenString = string.Format("{0:000000}", fraudCitizen);
 
 			// Upper bounds are exclusive, as the +1 in the bill draws shows. This gives 10..20%
 			// for honest citizens and 60..90% for the fraudster, which leaves a wide gap between

@@ -46,7 +46,6 @@ namespace DataTrek.Code.Challenges.Generators
             int streamSlot = challenge._ReserveObject();
             int readerSocket = challenge._ReserveObject();
             int writerSocket = challenge._ReserveObject();
-            int lineSendSlot = challenge._ReserveString();
             int lineReceiveSlot = challenge._ReserveString();
             int currentAngleSlot = challenge._ReserveInt();
             challenge._SetInt(currentAngleSlot, angleNameIndex);
