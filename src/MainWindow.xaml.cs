@@ -555,7 +555,7 @@ namespace DataTrek
             // on another machine or run. Math.Abs is applied before the modulo so the index is
             // never negative; int.MinValue would make Math.Abs throw an OverflowException.
             int hash = combatBattleCode.GetHashCode();
-            return generators [ ( int ) Math.Abs( hash ) % generators.Length ];
+            return generators [ Math.Abs( hash ) % generators.Length ];
         }
 
         private Func< ChallengeButton , bool > CreateCheckButtonPressedFunc()

@@ -182,23 +182,23 @@ namespace DataTrek.Code.Challenges.Generators
             challenge.Tag("sendline");
             // The index is the count of lines already sent, which is always below numLines here
             // because the end test ran first.
-            challenge.Action(c => c._SetString(lineSendSlot, string.Join(" ", (string[])manual[c._GetInt(sentLineCountSlot)])));
+            challenge.Action(c => c._SetString(lineSendSlot, string.Join(" ", manual[c._GetInt(sentLineCountSlot)])));
             challenge.SocketWriterWriteLine(writerSendSlot, lineSendSlot, "Dicen que no han podido enviar una de las líneas del manual");
             challenge.SetInt(receivedWordsCountSlot, 0);
             challenge.Tag("receivewordsloop");
             // The words must come back in order, one per line. The loop stops after as many words
             // as the line holds, so any extra line the player sends is read as the next answer.
-            challenge.Check(c => c._GetInt(receivedWordsCountSlot) == ((string[])manual[c._GetInt(sentLineCountSlot)]).Length);
+            challenge.Check(c => c._GetInt(receivedWordsCountSlot) == manual[c._GetInt(sentLineCountSlot)].Length);
             challenge.GotoIfTrue("receivewordsdone");
             challenge.SocketReaderReadLine(readerSendSlot, lineReceiveSlot, "Dicen que no han podido recibir una de las palabras");
             challenge.Require(c => {
                 // This writes the received and expected word, with their line and word indexes, to
                 // the console before the comparison.
                 Console.WriteLine("Recibida: " + c._GetString(lineReceiveSlot));
-                Console.WriteLine("Esperada: " + ((string[])manual[c._GetInt(sentLineCountSlot)])[c._GetInt(receivedWordsCountSlot)]);
+                Console.WriteLine("Esperada: " + manual[c._GetInt(sentLineCountSlot)][c._GetInt(receivedWordsCountSlot)]);
                 Console.WriteLine("Line: " + c._GetInt(sentLineCountSlot));
                 Console.WriteLine("Word: " + c._GetInt(receivedWordsCountSlot));
-                return c._GetString(lineReceiveSlot) == ((string[])manual[c._GetInt(sentLineCountSlot)])[c._GetInt(receivedWordsCountSlot)];
+                return c._GetString(lineReceiveSlot) == manual[c._GetInt(sentLineCountSlot)][c._GetInt(receivedWordsCountSlot)];
             },
                 "Una de las palabras recibidas no coincide con lo que se esperaba");
             challenge.Action(c => c._SetInt(receivedWordsCountSlot, c._GetInt(receivedWordsCountSlot) + 1));
