@@ -73,10 +73,10 @@ namespace DataTrek
 
             try
             {
-                StreamReader writer = (StreamReader)challenge._GetObject(readerSlot);
+                StreamReader reader = (StreamReader)challenge._GetObject(readerSlot);
                 // ReadLine returns null at end of file, which is this step's error: the file has
                 // fewer lines than the mission reads.
-                string text = writer.ReadLine();
+                string text = reader.ReadLine();
                 
                 challenge._SetString(stringSlot, text);
                 error = text == null;
@@ -109,8 +109,8 @@ namespace DataTrek
         public override bool Perform()
         {
             // Closing the reader also closes its FileStream. Nothing here catches an error.
-            StreamReader writer = (StreamReader)challenge._GetObject(readerSlot);
-            writer.Close();
+            StreamReader reader = (StreamReader)challenge._GetObject(readerSlot);
+            reader.Close();
             return true;
         }
     }

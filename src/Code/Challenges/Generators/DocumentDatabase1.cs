@@ -86,11 +86,11 @@ namespace DataTrek.Code.Challenges.Generators
 			challenge.Action(
 				(Challenge c) => {
 					// Obtener la base de datos y las colecciones
-					MongoClient mongoClient0 = (MongoClient)c._GetObject(connectionSlot);
+					MongoClient mongoClient = (MongoClient)c._GetObject(connectionSlot);
 					// The empty default is passed straight to GetDatabase when the setting is
 					// absent.
 					string databaseName = Config.Get("mongoDatabase", "");
-					IMongoDatabase database = mongoClient0.GetDatabase(databaseName);
+					IMongoDatabase database = mongoClient.GetDatabase(databaseName);
 					IMongoCollection<BsonDocument> declaracionesCollection = database.GetCollection<BsonDocument>("declaraciones");
 					IMongoCollection<BsonDocument> anotacionesCollection = database.GetCollection<BsonDocument>("anotaciones");
 
