@@ -20,21 +20,21 @@ namespace DataTrek
     }
 
     /// <summary>
-    /// Indexes into MainWindow's list of special elements, by the part each image plays in the
-    /// text socket missions.
+    /// Indexes into MainWindow's list of special elements for the text socket missions, named
+    /// after their images.
     /// </summary>
     public enum SpecialElement
     {
-        PanelDoorOldLock = 3,
-        RoboAvatarDataSphere = 4,
-        PointGhost = 5,
-        DialGhost = 6,
+        Ship4 = 3,
+        ShipSmoke = 4,
+        Panel = 5,
+        PanelDial = 6,
         // The first of eight lights, one for each dial position 0..7.
-        SocketEncodingButtonRight50 = 7,
-        CloseupRemote = 15,
-        LEDGreen0 = 28,
-        LEDGreen1 = 29,
-        LEDGreen2 = 30,
-        LEDGreen3 = 31
+        PanelLight0 = 7,
+        PanelLevelers = 15,
+        PanelLeveler1 = 28,
+        PanelLeveler2 = 29,
+        PanelLeveler3 = 30,
+        PanelLeveler4 = 31
     }
 }

@@ -126,8 +126,8 @@ namespace DataTrek.Code.Challenges.Generators
             // PROBAR.
             c._SetString(cluesTextSlot, "   PRUEBA LA COMBINACION Y VERAS UNA PISTA AQUI");
 
-            c.ShowSpecialElement((int)SpecialElement.PanelDoorOldLock);
-            c.ShowSpecialElement((int)SpecialElement.RoboAvatarDataSphere);
+            c.ShowSpecialElement((int)SpecialElement.Ship4);
+            c.ShowSpecialElement((int)SpecialElement.ShipSmoke);
 
             // CHALLENGE DIALOGUE
 
@@ -146,11 +146,11 @@ namespace DataTrek.Code.Challenges.Generators
             c.Say(Character.left, "Eh... Bueno... Tenemos imagen de la cerradura electrónica.", true);
             c.Clear(Character.right);
             c.Wait(2.0f);
-            c.ShowSpecialElement((int)SpecialElement.CloseupRemote);
-            c.ShowSpecialElement((int)SpecialElement.LEDGreen0);
-            c.ShowSpecialElement((int)SpecialElement.LEDGreen1);
-            c.ShowSpecialElement((int)SpecialElement.LEDGreen2);
-            c.ShowSpecialElement((int)SpecialElement.LEDGreen3);
+            c.ShowSpecialElement((int)SpecialElement.PanelLevelers);
+            c.ShowSpecialElement((int)SpecialElement.PanelLeveler1);
+            c.ShowSpecialElement((int)SpecialElement.PanelLeveler2);
+            c.ShowSpecialElement((int)SpecialElement.PanelLeveler3);
+            c.ShowSpecialElement((int)SpecialElement.PanelLeveler4);
             c.Wait(1.0f);
             c.Say(Character.right, "¡Buf! Ese aparato está tan obsoleto que...", true);
             c.Clear(Character.left);
@@ -197,10 +197,10 @@ namespace DataTrek.Code.Challenges.Generators
                 for(int i = 0; i < 4; i ++)
                 {
                     int guessIndex = c._GetInt(guessesSlots[i]);
-                    // LEDs sit 46 px apart horizontally. Vertically, the offset is 23 px per step
+                    // Levelers sit 46 px apart horizontally. Vertically, the offset is 23 px per step
                     // from the middle value 3. For example, value 1 gives y = 330 - 46 = 284 and
                     // value 5 gives y = 376.
-                    c.setSpecialElementPosition?.Invoke((int)SpecialElement.LEDGreen0 + i, 578 + (i * 46), 330 + ((guessIndex - 3) * 23));
+                    c.setSpecialElementPosition?.Invoke((int)SpecialElement.PanelLeveler1 + i, 578 + (i * 46), 330 + ((guessIndex - 3) * 23));
                 }
             }, null);
 
@@ -437,8 +437,9 @@ namespace DataTrek.Code.Challenges.Generators
             {
                 int idx = int.Parse(c._GetString(lineReceiveSlot).Trim().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]);
 
-                // SUBIR lowers the stored value, which moves the LED up, and it stops at 1. BAJAR
-                // raises it, up to 5. An index from 1 to 4 is guaranteed by the validation above.
+                // SUBIR lowers the stored value, which moves the leveler up, and it stops at 1.
+                // BAJAR raises it, up to 5. An index from 1 to 4 is guaranteed by the validation
+                // above.
                 int lastValue = c._GetInt(guessesSlots[idx - 1]);
 
                 if (lastValue > 1)
@@ -493,11 +494,11 @@ namespace DataTrek.Code.Challenges.Generators
 
             c.Wait(2.0f);
 
-            c.HideSpecialElement((int)SpecialElement.CloseupRemote);
-            c.HideSpecialElement((int)SpecialElement.LEDGreen0);
-            c.HideSpecialElement((int)SpecialElement.LEDGreen1);
-            c.HideSpecialElement((int)SpecialElement.LEDGreen2);
-            c.HideSpecialElement((int)SpecialElement.LEDGreen3);
+            c.HideSpecialElement((int)SpecialElement.PanelLevelers);
+            c.HideSpecialElement((int)SpecialElement.PanelLeveler1);
+            c.HideSpecialElement((int)SpecialElement.PanelLeveler2);
+            c.HideSpecialElement((int)SpecialElement.PanelLeveler3);
+            c.HideSpecialElement((int)SpecialElement.PanelLeveler4);
 
             c.Clear(Character.right);
 
@@ -509,7 +510,7 @@ namespace DataTrek.Code.Challenges.Generators
 
             c.Wait(1.0f);
 
-            c.HideSpecialElement((int)SpecialElement.RoboAvatarDataSphere);
+            c.HideSpecialElement((int)SpecialElement.ShipSmoke);
 
             c.Wait(1.0f);
 

@@ -72,8 +72,8 @@ namespace DataTrek.Code.Challenges.Generators
             int midMessageHiddenSlot = c._ReserveBool();
             c._SetBool(midMessageHiddenSlot, false);
 
-            c.ShowSpecialElement((int)SpecialElement.PanelDoorOldLock);
-            c.ShowSpecialElement((int)SpecialElement.RoboAvatarDataSphere);
+            c.ShowSpecialElement((int)SpecialElement.Ship4);
+            c.ShowSpecialElement((int)SpecialElement.ShipSmoke);
 
             // CHALLENGE DIALOGUE
 
@@ -88,8 +88,8 @@ namespace DataTrek.Code.Challenges.Generators
             c.Say(Character.left, "He solicitado una vista remota del dispositivo.", false);
 
             c.Wait(2.0f);
-            c.ShowSpecialElement((int)SpecialElement.PointGhost);
-            c.ShowSpecialElement((int)SpecialElement.DialGhost);
+            c.ShowSpecialElement((int)SpecialElement.Panel);
+            c.ShowSpecialElement((int)SpecialElement.PanelDial);
             c.Wait(1.0f);
 
             c.Say(Character.right, "¡Vaya! Es relativamente nuevo.", true);
@@ -213,12 +213,12 @@ namespace DataTrek.Code.Challenges.Generators
                 {
                     // This assumes eight consecutive SpecialElement values, one marker for each
                     // dial position 0..7.
-                    int buttonElementIndex = ((int)SpecialElement.SocketEncodingButtonRight50) + i;
+                    int lightElementIndex = ((int)SpecialElement.PanelLight0) + i;
 
                     if (batch.Contains(i))
-                        c.showSpecialElementAction?.Invoke(buttonElementIndex);
+                        c.showSpecialElementAction?.Invoke(lightElementIndex);
                     else
-                        c.hideSpecialElementAction?.Invoke(buttonElementIndex);
+                        c.hideSpecialElementAction?.Invoke(lightElementIndex);
                 }
             }, null);
 
@@ -282,7 +282,7 @@ namespace DataTrek.Code.Challenges.Generators
 
                 // The visual rotation is 45 degrees per position, and negative, so 'I' turns the
                 // dial counter-clockwise on screen.
-                c.setSpecialElementRotation?.Invoke((int)SpecialElement.DialGhost, -currentAngle * 45);
+                c.setSpecialElementRotation?.Invoke((int)SpecialElement.PanelDial, -currentAngle * 45);
             }, "Dicen que el dispositivo no reconoce alguno de los movimientos enviados");
 
             c.Check(c => c._GetString(lineReceiveSlot) == "");
@@ -339,12 +339,12 @@ namespace DataTrek.Code.Challenges.Generators
             {
                 for (int i = 0; i < 8; i++)
                 {
-                    int buttonElementIndex = ((int)SpecialElement.SocketEncodingButtonRight50) + i;
+                    int lightElementIndex = ((int)SpecialElement.PanelLight0) + i;
 
                     if (batch.Contains(i))
-                        c.showSpecialElementAction?.Invoke(buttonElementIndex);
+                        c.showSpecialElementAction?.Invoke(lightElementIndex);
                     else
-                        c.hideSpecialElementAction?.Invoke(buttonElementIndex);
+                        c.hideSpecialElementAction?.Invoke(lightElementIndex);
                 }
             }, null);
 
@@ -373,8 +373,8 @@ namespace DataTrek.Code.Challenges.Generators
 
             c.Wait(2.0f);
 
-            c.HideSpecialElement((int)SpecialElement.PointGhost);
-            c.HideSpecialElement((int)SpecialElement.DialGhost);
+            c.HideSpecialElement((int)SpecialElement.Panel);
+            c.HideSpecialElement((int)SpecialElement.PanelDial);
 
             c.Clear(Character.right);
 
@@ -386,7 +386,7 @@ namespace DataTrek.Code.Challenges.Generators
 
             c.Wait(1.0f);
 
-            c.HideSpecialElement((int)SpecialElement.RoboAvatarDataSphere);
+            c.HideSpecialElement((int)SpecialElement.ShipSmoke);
 
             c.Wait(1.0f);
 
