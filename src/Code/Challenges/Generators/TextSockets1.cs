@@ -60,8 +60,8 @@ namespace DataTrek.Code.Challenges.Generators
             int anglesFoundSlot = challenge._ReserveInt();
             challenge._SetInt(anglesFoundSlot, anglesFound);
 
-            challenge.ShowSpecialElement(3);
-            challenge.ShowSpecialElement(4);
+            challenge.ShowSpecialElement((int)SpecialElement.Ship4);
+            challenge.ShowSpecialElement((int)SpecialElement.ShipSmoke);
 
             challenge.Say(Character.left, $"Bienvenido, capitán. Ésa es una nave {raceName.ToUpper()}.", skipLine: true);
             challenge.Wait(2.0f);
@@ -82,8 +82,8 @@ namespace DataTrek.Code.Challenges.Generators
             challenge.Say(Character.left, $"Hemos solicitado una señal de vídeo.", skipLine: true);
             challenge.Wait(2.0f);
 
-            challenge.ShowSpecialElement(5);
-            challenge.ShowSpecialElement(6);
+            challenge.ShowSpecialElement((int)SpecialElement.Panel);
+            challenge.ShowSpecialElement((int)SpecialElement.PanelDial);
             challenge.ShowSpecialElement(14 - angleStart + 1);
 
             challenge.Wait(1.0f);
@@ -156,7 +156,7 @@ namespace DataTrek.Code.Challenges.Generators
                 if (changedAngle) 
                 {
                     c._SetInt(currentAngleSlot, angle);
-                    c.setSpecialElementRotation?.Invoke(6, angle * 45);
+                    c.setSpecialElementRotation?.Invoke((int)SpecialElement.PanelDial, angle * 45);
                 }
 
                 if (!changedAngle) 
@@ -232,13 +232,13 @@ namespace DataTrek.Code.Challenges.Generators
             challenge.Wait(1.0f);
             challenge.Say(Character.left, $"Parece que ese último paso solucionó el problema...", skipLine: true);
             challenge.Wait(2.0f);
-            challenge.HideSpecialElement(5);
-            challenge.HideSpecialElement(6);
+            challenge.HideSpecialElement((int)SpecialElement.Panel);
+            challenge.HideSpecialElement((int)SpecialElement.PanelDial);
             challenge.HideSpecialElement(14 - angle3 + 1);
 
             challenge.Clear(Character.left);
             challenge.Wait(1.0f);
-            challenge.HideSpecialElement(4);
+            challenge.HideSpecialElement((int)SpecialElement.ShipSmoke);
             challenge.Wait(1.0f);
 
             challenge.IncreaseCompletion(20.0f / 100.0f);

@@ -48,8 +48,8 @@ namespace DataTrek.Code.Challenges.Generators
             int counterSlot = challenge._ReserveInt();
             challenge._SetInt(counterSlot, 0);
 
-            challenge.ShowSpecialElement(3);
-            challenge.ShowSpecialElement(4);
+            challenge.ShowSpecialElement((int)SpecialElement.Ship4);
+            challenge.ShowSpecialElement((int)SpecialElement.ShipSmoke);
 
             challenge.Say(Character.left, $"Bienvenido, capitán. Ésa es una nave {raceName.ToUpper()}.", skipLine: true);
             challenge.Wait(2.0f);
@@ -262,7 +262,7 @@ namespace DataTrek.Code.Challenges.Generators
 
             challenge.Clear(Character.left);
             challenge.Wait(1.0f);
-            challenge.HideSpecialElement(4);
+            challenge.HideSpecialElement((int)SpecialElement.ShipSmoke);
             challenge.Wait(1.0f);
 
             challenge.IncreaseCompletion(15.0f / 100.0f);

@@ -76,8 +76,8 @@ namespace DataTrek.Code.Challenges.Generators
 			challenge._SetBool(midMessageHiddenSlot, false);
 
             // Beginning of the challenge
-            challenge.ShowSpecialElement(3);
-            challenge.ShowSpecialElement(4);
+            challenge.ShowSpecialElement((int)SpecialElement.Ship4);
+            challenge.ShowSpecialElement((int)SpecialElement.ShipSmoke);
 			challenge.Say(Character.left, "Bienvenido, capitán. Ésa es una nave " + raceName.ToUpper() + ".", true);
 			challenge.Wait(2.0f);
 			challenge.Say(Character.right, "Una raza que sólo comprende TEXTO y se comunica por datapuertos.", true);
@@ -239,7 +239,7 @@ namespace DataTrek.Code.Challenges.Generators
 			challenge.Wait(2.0f);
             challenge.Clear(Character.left);
 			challenge.Wait(1.0f);
-            challenge.HideSpecialElement(4);
+            challenge.HideSpecialElement((int)SpecialElement.ShipSmoke);
             challenge.Wait(1.0f);
             challenge.IncreaseCompletion(0.2f);
             challenge.Say(Character.left, "Efectivamente. Los " + raceName + " agradecen su ayuda, capitán " + userName.ToUpper(), true);
