@@ -23,7 +23,7 @@ namespace DataTrek.Code.Challenges.Generators {
             }
             // Integer division truncates, so the expected average is whole. For example, 5, 6, 6
             // and 0 sum to 17, and 17 / 4 gives 4. The player must match that value, which is why
-            // line 63 stresses an integer average.
+            // the dialogue stresses an integer average.
             resultAverage = resultSum / numNumbers;
 
             // Reservamos slots en el challenge para guardar los números en el paquete
