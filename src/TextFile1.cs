@@ -18,16 +18,16 @@ namespace DataTrek.Code.Challenges.Generators
          Challenge challenge = Challenge.Create();
 
          // Select an encoding
-         int randomSeed = randomizer.Challenge_RandomInteger(0, 3);
+         int randomEncoding = randomizer.Challenge_RandomInteger(0, 3);
          Encoding encoding;
          string encodingName;
 
-         if (randomSeed == 0)
+         if (randomEncoding == 0)
          {
             encoding = Encoding.ASCII;
             encodingName = "ASCII";
          }
-         else if (randomSeed == 1)
+         else if (randomEncoding == 1)
          {
             encoding = Encoding.UTF8;
             encodingName = "UTF8";
