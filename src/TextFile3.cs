@@ -61,10 +61,10 @@ namespace DataTrek.Code.Challenges.Generators
          // against it, so inner spacing must be kept exactly.
          string phrase = randomizer.User_RandomStringBig() + " " + randomizer.User_RandomStringSmall() + 
                          " " + randomizer.User_RandomStringMedium() + " " + randomizer.User_RandomStringSmall() + " " + randomizer.User_RandomStringBig();
-         int inputLineSlot = challenge._ReserveString();
+         int outputLineSlot = challenge._ReserveString();
          // The task line is "phrase" + separator + count, for example "ABC DE FGH IJ KLM|42". The
          // player must split off the count after the separator.
-         challenge._SetString(inputLineSlot, phrase + separator + numReps);
+         challenge._SetString(outputLineSlot, phrase + separator + numReps);
 
          int[] inputLinesSlots = new int[numReps];
 
@@ -91,7 +91,7 @@ namespace DataTrek.Code.Challenges.Generators
                                     encoding, 
                                     "Ha cancelado la recepción o no puede guardarse el paquete");
          challenge.StreamWriterWriteLine(outputStreamSlot, 
-                                         inputLineSlot, 
+                                         outputLineSlot, 
                                          "No han podido guardarse la frase y las repeticiones en el paquete");
          
          challenge.StreamWriterClose(outputStreamSlot);
