@@ -41,7 +41,7 @@ namespace DataTrek.Code.Challenges.Generators
 			int numberReceiveSlot = challenge._ReserveInt();
 
             // Beginning of the challenge
-            challenge.ShowSpecialElement(2);
+            challenge.ShowSpecialElement((int)specialElements.networkScanner);
 			challenge.Say(Character.left, "Bienvenido, capitán. Ésa es una nave " + raceName.ToUpper() + ".", true);
 			challenge.Wait(2.0f);
 			challenge.Say(Character.right, "Jugadores compulsivos online que sólo entienden el lenguaje BINARIO y se comunican por datapuertos.", false);
@@ -83,7 +83,7 @@ namespace DataTrek.Code.Challenges.Generators
             challenge.Wait(1.0f);
 			challenge.Say(Character.left, "Veamos si se apartan...", true);
             challenge.Wait(2.0f);
-            challenge.HideSpecialElement(2);
+            challenge.HideSpecialElement((int)specialElements.networkScanner);
             challenge.Wait(1.0f);
             challenge.IncreaseCompletion(0.5f);
             challenge.Say(Character.left, "Los " + raceName + " reconocen su victoria, capitán " + userName.ToUpper(), true);
