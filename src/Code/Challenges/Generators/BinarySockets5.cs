@@ -13,8 +13,7 @@ namespace DataTrek.Code.Challenges.Generators
 
         public override Challenge Generate()
         {
-            string race = null;
-            race = randomizer.GetRaceName(2);
+            string race = randomizer.GetRaceName(2);
 
             Challenge c = Challenge.Create();
             int port = randomizer.Challenge_RandomInteger(1000, 1024);
