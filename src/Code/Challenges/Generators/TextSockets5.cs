@@ -18,13 +18,13 @@ namespace DataTrek.Code.Challenges.Generators
 
 			// This chooses the text encoding: 0 is UTF8 and 1 is UTF32. The name at that index
 			// keeps the message and the encoding in step.
-			int serverClient = randomizer.Challenge_RandomInteger(0, 2);
+			int encodingIdx = randomizer.Challenge_RandomInteger(0, 2);
 			// The two port ranges are 1000 to 1011 and 1012 to 1023. They cannot overlap, so the
 			// two servers never ask for the same port.
 			int socketPortSend = randomizer.Challenge_RandomInteger(1000, 1012);
 			int socketPortReceive = randomizer.Challenge_RandomInteger(1012, 1024);
-			string encodingName = new string[] { "UTF8", "UTF32" } [serverClient];
-			Encoding encoding = new Encoding[] { Encoding.UTF8, Encoding.UTF32 } [serverClient];
+			string encodingName = new string[] { "UTF8", "UTF32" } [encodingIdx];
+			Encoding encoding = new Encoding[] { Encoding.UTF8, Encoding.UTF32 } [encodingIdx];
 
 			// Every line has 6 to 11 words. Words are separated by single spaces when sent, so
 			// splitting on spaces gives back exactly these words.
